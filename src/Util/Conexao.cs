@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace Daldeno.Util
+{
+    /// <summary>
+    /// Acesso ao SQL Server: cada chamada abre e fecha a sua conexão, com os parâmetros adicionados antes
+    /// </summary>
+    public class Conexao
+    {
+        private List<SqlParameter> parametros = new List<SqlParameter>();
+
+        /// <summary>
+        /// Adiciona um parâmetro ao próximo comando; null é enviado como DBNull
+        /// </summary>
+        public void AdicionaParametro(string nome, object valor)
+        {
+            parametros.Add(new SqlParameter(nome, valor ?? DBNull.Value));
+        }
+
+        /// <summary>
+        /// String de conexão com o nome do banco no arquivo de configuração
+        /// </summary>
+        public string getStringConexao(string banco)
+        {
+            ConnectionStringSettings config = ConfigurationManager.ConnectionStrings[banco];
+            if (config == null)
+                throw new ConexaoException("Conexão '" + banco + "' não configurada", null);
+            return config.ConnectionString;
+        }
+
+        public DataTable ExecuteReader(string sql, string banco)
+        {
+            return executa(sql, banco, CommandType.Text);
+        }
+
+        public DataTable ExecuteReaderSp(string sp, string banco)
+        {
+            return executa(sp, banco, CommandType.StoredProcedure);
+        }
+
+        public int ExecuteNonQuery(string sql, string banco)
+        {
+            try
+            {
+                using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
+                {
+                    con.Open();
+                    return criaComando(con, sql, CommandType.Text).ExecuteNonQuery();
+                }
+            }
+            catch (SqlException e)
+            {
+                throw new ConexaoException(e.Message, e);
+            }
+        }
+
+        public object ExecuteScalar(string sql, string banco)
+        {
+            try
+            {
+                using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
+                {
+                    con.Open();
+                    return criaComando(con, sql, CommandType.Text).ExecuteScalar();
+                }
+            }
+            catch (SqlException e)
+            {
+                throw new ConexaoException(e.Message, e);
+            }
+        }
+
+        private DataTable executa(string sql, string banco, CommandType tipo)
+        {
+            try
+            {
+                using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
+                {
+                    con.Open();
+                    DataTable table = new DataTable();
+                    using (SqlDataReader dr = criaComando(con, sql, tipo).ExecuteReader())
+                    {
+                        table.Load(dr);
+                    }
+                    return table;
+                }
+            }
+            catch (SqlException e)
+            {
+                throw new ConexaoException(e.Message, e);
+            }
+        }
+
+        private SqlCommand criaComando(SqlConnection con, string sql, CommandType tipo)
+        {
+            SqlCommand cmd = new SqlCommand(sql, con);
+            cmd.CommandType = tipo;
+            foreach (SqlParameter p in parametros)
+                cmd.Parameters.Add(((ICloneable)p).Clone());
+            return cmd;
+        }
+    }
+}
