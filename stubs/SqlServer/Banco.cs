@@ -163,7 +163,7 @@ namespace Daldeno.Stubs.SqlServer
             if (Regex.IsMatch(comando, @"^CREATE\s+TABLE", opcoes))
             {
                 sql = Regex.Replace(sql, @"\b(?:decimal|numeric)\s*\(\s*\d+\s*,\s*(\d+)\s*\)", "DECIMALREAL_$1", opcoes);
-                sql = Regex.Replace(sql, @"\bn?(?:var)?char\s*\(\s*(?:\d+|max)\s*\)", "$0 COLLATE SQLSRV", opcoes);
+                sql = Regex.Replace(sql, @"\bn?(?:var)?char\s*\(\s*\d+\s*\)", "$0 COLLATE SQLSRV", opcoes);
                 sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER", opcoes);
             }
 
@@ -262,6 +262,8 @@ namespace Daldeno.Stubs.SqlServer
             }
             else if ((declarado == "INT" || declarado == "INTEGER" || declarado == "SMALLINT" || declarado == "BIGINT") && !texto && !data && !real)
                 c.tipo = Coluna.INTN;
+            else if (declarado == "BIT" && !texto && !data && !real)
+                c.tipo = Coluna.BITN;
             else if ((declarado == "FLOAT" || declarado == "REAL") && !texto && !data)
                 c.tipo = Coluna.FLTN;
             else if ((declarado == "DATETIME" || declarado == "DATE") && !real && !inteiro)

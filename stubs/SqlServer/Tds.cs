@@ -196,6 +196,7 @@ namespace Daldeno.Stubs.SqlServer
                 switch (c.tipo)
                 {
                     case Coluna.INTN: Byte(c.tamanho); break;
+                    case Coluna.BITN: Byte(1); break;
                     case Coluna.FLTN: Byte(8); break;
                     case Coluna.DATETIMN: Byte(8); break;
                     case Coluna.DECIMALN: Byte(17); Byte(38); Byte(c.escala); break;
@@ -244,6 +245,10 @@ namespace Daldeno.Stubs.SqlServer
                     Byte(c.tamanho);
                     if (c.tamanho == 4) Int((int)(long)v); else Long((long)v);
                     break;
+                case Coluna.BITN:
+                    Byte(1);
+                    Byte((bool)v ? 1 : 0);
+                    break;
                 case Coluna.FLTN:
                     Byte(8);
                     Bytes(BitConverter.GetBytes((double)v));
@@ -276,7 +281,7 @@ namespace Daldeno.Stubs.SqlServer
     /// </summary>
     public class Coluna
     {
-        public const byte INTN = 0x26, FLTN = 0x6D, DECIMALN = 0x6A, DATETIMN = 0x6F, NVARCHAR = 0xE7;
+        public const byte INTN = 0x26, BITN = 0x68, FLTN = 0x6D, DECIMALN = 0x6A, DATETIMN = 0x6F, NVARCHAR = 0xE7;
 
         public string nome;
         public byte tipo = NVARCHAR;
@@ -294,6 +299,8 @@ namespace Daldeno.Stubs.SqlServer
             {
                 case INTN:
                     return v is string ? 0L : Convert.ToInt64(v);
+                case BITN:
+                    return Convert.ToInt64(v) != 0;
                 case FLTN:
                     return v is string ? 0.0 : Convert.ToDouble(v);
                 case DECIMALN:
