@@ -1011,7 +1011,7 @@ namespace Daldeno.Business
                             foreach (DataRow drTit in sfl.tableTituloCliente(codEmitenteFilial).Rows)
                             {
                                 //tratamento para pagamento antecipado
-                                if (numeroTipologia.Equals("AN"))
+                                if (Convert.ToString(drTit[1]).Trim().Equals("AN"))
                                     valorTitulos -= Convert.ToDecimal(drTit[0]);
                                 else
                                     valorTitulos += Convert.ToDecimal(drTit[0]);
@@ -1036,7 +1036,7 @@ namespace Daldeno.Business
                         foreach (DataRow dr1 in sfl.tableTituloCliente(codEmitente).Rows)
                         {
                             //tratamento para pagamento antecipado
-                            if (numeroTipologia.Equals("AN"))
+                            if (Convert.ToString(dr1[1]).Trim().Equals("AN"))
                                 valorTitulos -= Convert.ToDecimal(dr1[0]);
                             else
                                 valorTitulos += Convert.ToDecimal(dr1[0]);

@@ -129,7 +129,7 @@ namespace Daldeno.Business
 
                             foreach (DataRow drTitulos in sfl.tableTituloCliente(codEmitente).Rows)
                             {
-                                if (posicao.Equals("AN"))
+                                if (Convert.ToString(drTitulos[1]).Trim().Equals("AN"))
                                     debitosEmAbertoTotal = debitosEmAbertoTotal - Convert.ToDecimal(drTitulos[0]);
                                 else
                                     debitosEmAbertoTotal = debitosEmAbertoTotal + Convert.ToDecimal(drTitulos[0]);
@@ -147,7 +147,7 @@ namespace Daldeno.Business
 
                         foreach (DataRow drTitulos in sfl.tableTituloCliente(codUsuario).Rows)
                         {
-                            if (posicao.Equals("AN"))
+                            if (Convert.ToString(drTitulos[1]).Trim().Equals("AN"))
                                 debitosEmAbertoTotal = debitosEmAbertoTotal - Convert.ToDecimal(drTitulos[0]);
                             else
                                 debitosEmAbertoTotal = debitosEmAbertoTotal + Convert.ToDecimal(drTitulos[0]);

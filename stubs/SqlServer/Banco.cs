@@ -96,6 +96,7 @@ namespace Daldeno.Stubs.SqlServer
         /// </summary>
         public void ExecutaScript(string script)
         {
+            script = Regex.Replace(script, @"^\s*--.*$", "", RegexOptions.Multiline);
             foreach (string lote in Regex.Split(script, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                 ExecutaLote(lote, new Dictionary<string, object>());
         }
@@ -354,7 +355,7 @@ namespace Daldeno.Stubs.SqlServer
                 string literal = literais[int.Parse(m.Groups[1].Value)];
                 DateTime d;
                 if (Regex.IsMatch(literal, @"^'\d{8}'$") && DateTime.TryParseExact(literal.Substring(1, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d) && d.Year >= 1753)
-                    return d.ToString("'yyyy-MM-dd HH:mm:ss'", CultureInfo.InvariantCulture);
+                    return "'" + d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
                 return literal;
             });
         }
