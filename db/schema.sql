@@ -92,8 +92,8 @@ CREATE TABLE acc_modulo (codModulo VARCHAR(50) PRIMARY KEY, nomeModulo VARCHAR(1
 CREATE TABLE acc_x_usuario_permissao (codUsuario VARCHAR(50), codPermissao INT);
 CREATE TABLE acc_x_modulo_permissao (codModulo VARCHAR(50), codPermissao INT);
 -- What the procedures return where no table above holds it
-CREATE TABLE sp_sfl_item (codRep INT, itCodigo VARCHAR(16), descItem VARCHAR(100), descAbrev VARCHAR(30), unidade VARCHAR(2), codBarras VARCHAR(20), qtdCaixa INT, pesoLiquido DECIMAL(18,3),
-    pesoBruto DECIMAL(18,3), percIpi DECIMAL(10,2), percDescMax DECIMAL(10,2), situacao VARCHAR(1), codRefer VARCHAR(20), descComplementar VARCHAR(200), unFatur VARCHAR(2),
+CREATE TABLE sp_sfl_item (codRep INT, itCodigo VARCHAR(16), descItem VARCHAR(100), descAbrev VARCHAR(30), unidade VARCHAR(2), codBarras VARCHAR(20), qtdCaixa INT, caixasCamada INT,
+    camadasPallet INT, percIpi DECIMAL(10,2), percDescMax DECIMAL(10,2), situacao VARCHAR(1), codRefer VARCHAR(20), descComplementar VARCHAR(200), unFatur VARCHAR(2),
     validade VARCHAR(20), conservacao VARCHAR(50), embalagem VARCHAR(50), origem VARCHAR(20), marca VARCHAR(30), codFamilia INT, descFamilia VARCHAR(100));
 CREATE TABLE sp_sfl_item_disponibilidade (codRep INT, periodo DATETIME, codEstabel VARCHAR(5), itCodigo VARCHAR(16), disponibilidade DECIMAL(18,2), saldoMeta DECIMAL(18,2));
 CREATE TABLE sp_sfl_acomp_meta (codRep INT, periodo DATETIME, codEstabel VARCHAR(5), codEmitente INT, itCodigo VARCHAR(16), metaKg DECIMAL(18,2), descItem VARCHAR(100),
@@ -102,7 +102,7 @@ CREATE TABLE sp_prop_dados_item (codRep INT, codEmitente INT, codEstabel VARCHAR
     precoVenda DECIMAL(18,2), qtdHistorico DECIMAL(18,2));
 GO
 CREATE PROCEDURE sp_sfl_item @codRep INT AS
-SELECT itCodigo, descItem, descAbrev, unidade, codBarras, qtdCaixa, pesoLiquido, pesoBruto, percIpi, percDescMax, situacao, codRefer, descComplementar, unFatur, validade,
+SELECT itCodigo, descItem, descAbrev, unidade, codBarras, qtdCaixa, caixasCamada, camadasPallet, percIpi, percDescMax, situacao, codRefer, descComplementar, unFatur, validade,
     conservacao, embalagem, origem, marca, codFamilia, descFamilia
 FROM sp_sfl_item WHERE codRep = @codRep ORDER BY itCodigo;
 GO
