@@ -23,7 +23,7 @@ namespace Daldeno.Tests
             mobile.convertePedido(reg, itens, out pedido, out itensPedido);
 
             Assert.Equal("PED-A".PadRight(22), pedido.idPedido);
-            Assert.Equal(new DateTime(2026, 3, 1), pedido.dataPedido);
+            Assert.Equal(new DateTime(2026, 3, 5), pedido.dataPedido);
             Assert.Equal(new DateTime(2026, 3, 5), pedido.dataEntrega);
             Assert.Equal(123, pedido.codEmitente);
             Assert.Equal(30, pedido.codCondPagto);

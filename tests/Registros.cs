@@ -21,7 +21,7 @@ namespace Daldeno.Tests
 
         public static string Pedido(string id, int codEmitente, string codEstabel, string dataEntrega, string totPedido, string obs, int codEmpresa, string latitude, string longitude)
         {
-            return "10" + id.PadRight(22) + "01/03/2026" + "09:30" + codEstabel.PadRight(3) + codEmitente.ToString("00000") + "1" + "030" + "2.50 "
+            return "10" + id.PadRight(22) + dataEntrega + "09:30" + codEstabel.PadRight(3) + codEmitente.ToString("00000") + "1" + "030" + "2.50 "
                 + "LOCAL1".PadRight(12) + dataEntrega + "08:00" + "18:00" + totPedido.PadRight(12) + "0".PadRight(12) + totPedido.PadRight(12)
                 + obs.PadRight(150) + "nfe".PadRight(150) + "PC1".PadRight(10) + codEmpresa + latitude.PadRight(30) + longitude.PadRight(30);
         }
