@@ -88,7 +88,7 @@ namespace Daldeno.Tests
             DataRow info = prop.tableClienteInfoAdicional(8011, "daldeno").Rows[0];
             Assert.Equal("3", info["formapag"]);
             Assert.Equal(1.5m, Convert.ToDecimal(info["frete"]));
-            Assert.Equal(2m, info["percDescL"]);
+            Assert.Equal(2m, Convert.ToDecimal(info["percDescL"]));
             Assert.Equal("801", prop.tableInfoFrete("daldeno", 8011, "daldeno").Rows[0]["codEstabel"]);
             Assert.Equal(2m, prop.tableInfoLog("daldeno", 8011, "daldeno").Rows[0]["logistica"]);
             Assert.Equal("Contato", prop.tableContatos(8011, "daldeno").Rows[0]["nome"]);
