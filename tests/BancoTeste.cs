@@ -52,7 +52,9 @@ namespace Daldeno.Tests
         /// </summary>
         public static DataTable Executa(string banco, string sql, params object[] colunasValores)
         {
-            using (SqlConnection con = new SqlConnection(new Conexao().getStringConexao(banco == "pub" ? "daldeno" : banco).Replace("=daldeno;", "=" + banco + ";")))
+            SqlConnectionStringBuilder conexao = new SqlConnectionStringBuilder(new Conexao().getStringConexao("daldeno"));
+            conexao.InitialCatalog = banco;
+            using (SqlConnection con = new SqlConnection(conexao.ConnectionString))
             {
                 con.Open();
                 SqlCommand cmd = new SqlCommand(sql, con);

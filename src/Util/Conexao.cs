@@ -34,59 +34,45 @@ namespace Daldeno.Util
 
         public DataTable ExecuteReader(string sql, string banco)
         {
-            return executa(sql, banco, CommandType.Text);
+            return executa(sql, banco, CommandType.Text, leTabela);
         }
 
         public DataTable ExecuteReaderSp(string sp, string banco)
         {
-            return executa(sp, banco, CommandType.StoredProcedure);
+            return executa(sp, banco, CommandType.StoredProcedure, leTabela);
         }
 
         public int ExecuteNonQuery(string sql, string banco)
         {
-            try
-            {
-                using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
-                {
-                    con.Open();
-                    return criaComando(con, sql, CommandType.Text).ExecuteNonQuery();
-                }
-            }
-            catch (SqlException e)
-            {
-                throw new ConexaoException(e.Message, e);
-            }
+            return executa(sql, banco, CommandType.Text, cmd => cmd.ExecuteNonQuery());
         }
 
         public object ExecuteScalar(string sql, string banco)
         {
-            try
-            {
-                using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
-                {
-                    con.Open();
-                    return criaComando(con, sql, CommandType.Text).ExecuteScalar();
-                }
-            }
-            catch (SqlException e)
-            {
-                throw new ConexaoException(e.Message, e);
-            }
+            return executa(sql, banco, CommandType.Text, cmd => cmd.ExecuteScalar());
         }
 
-        private DataTable executa(string sql, string banco, CommandType tipo)
+        private static DataTable leTabela(SqlCommand cmd)
+        {
+            DataTable table = new DataTable();
+            using (SqlDataReader dr = cmd.ExecuteReader())
+            {
+                table.Load(dr);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// Abre a conexão do banco, roda o comando com os parâmetros e fecha; SqlException vira ConexaoException
+        /// </summary>
+        private T executa<T>(string sql, string banco, CommandType tipo, Func<SqlCommand, T> acao)
         {
             try
             {
                 using (SqlConnection con = new SqlConnection(getStringConexao(banco)))
                 {
                     con.Open();
-                    DataTable table = new DataTable();
-                    using (SqlDataReader dr = criaComando(con, sql, tipo).ExecuteReader())
-                    {
-                        table.Load(dr);
-                    }
-                    return table;
+                    return acao(criaComando(con, sql, tipo));
                 }
             }
             catch (SqlException e)

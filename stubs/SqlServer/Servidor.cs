@@ -60,11 +60,6 @@ namespace Daldeno.Stubs.SqlServer
             return servidor;
         }
 
-        public void Para()
-        {
-            ouvinte.Stop();
-        }
-
         private void Aceita()
         {
             try
@@ -94,8 +89,8 @@ namespace Daldeno.Stubs.SqlServer
                 NetworkStream rede = cliente.GetStream();
                 while (true)
                 {
-                    int tipo, status;
-                    byte[] dados = LeMensagem(rede, out tipo, out status);
+                    int tipo;
+                    byte[] dados = LeMensagem(rede, out tipo);
                     if (dados == null)
                         break;
                     Escritor w = new Escritor();
@@ -129,7 +124,7 @@ namespace Daldeno.Stubs.SqlServer
                     catch (Exception e)
                     {
                         w = new Escritor();
-                        w.Erro(e is SqliteException ? e.Message : e.Message);
+                        w.Erro(e.Message);
                         w.Done(tipo == 0x03 ? 0xFE : 0xFD, 0x02, 0, 0);
                     }
                     Envia(rede, w.saida.ToArray(), tamanhoPacote);
@@ -146,23 +141,24 @@ namespace Daldeno.Stubs.SqlServer
             }
         }
 
-        private static byte[] LeMensagem(Stream rede, out int tipo, out int status)
+        /// <summary>
+        /// Junta os pacotes de uma mensagem até o de status 0x01 (fim); null quando o cliente fecha
+        /// </summary>
+        private static byte[] LeMensagem(Stream rede, out int tipo)
         {
             MemoryStream mensagem = new MemoryStream();
             byte[] cabecalho = new byte[8];
             tipo = 0;
-            status = 0;
             do
             {
                 if (!Le(rede, cabecalho, 8))
                     return null;
                 tipo = cabecalho[0];
-                status = cabecalho[1];
                 byte[] parte = new byte[((cabecalho[2] << 8) | cabecalho[3]) - 8];
                 if (!Le(rede, parte, parte.Length))
                     return null;
                 mensagem.Write(parte, 0, parte.Length);
-            } while ((status & 0x01) == 0);
+            } while ((cabecalho[1] & 0x01) == 0);
             return mensagem.ToArray();
         }
 

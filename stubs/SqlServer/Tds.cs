@@ -219,19 +219,22 @@ namespace Daldeno.Stubs.SqlServer
             {
                 byte[] texto = v == null ? null : Encoding.Unicode.GetBytes((string)v);
                 if (c.tamanho != 0xFFFF)
+                {
                     UShort(texto == null ? 0xFFFF : texto.Length);
+                    if (texto != null)
+                        Bytes(texto);
+                }
                 else if (texto == null)
                     Long(-1);
                 else
                 {
+                    // PLP: tamanho total, um pedaço e o terminador
                     Long(texto.Length);
                     if (texto.Length > 0)
                         Int(texto.Length);
                     Bytes(texto);
                     Int(0);
                 }
-                if (texto != null && c.tamanho != 0xFFFF)
-                    Bytes(texto);
                 return;
             }
             if (v == null)
