@@ -1608,10 +1608,10 @@ namespace Daldeno.Business
             }
                 
 
-            // The walk always moves forward from initialDate. When initialDate is the later date,
-            // the count still covers the same span in the same number of steps, because only the
-            // length of the span is used and not the calendar direction. Zero days skips the loop
-            // and returns 0.
+            // The walk moves forward from the earlier of the two dates, so it covers the days
+            // between them whichever comes first. Zero days skips the loop and returns 0.
+            if (!negativo)
+                initialDate = finalDate;
             for (int i = 1; i <= totalDias; i++)
             {
                 initialDate = initialDate.AddDays(1);

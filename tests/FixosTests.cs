@@ -112,7 +112,7 @@ namespace Daldeno.Tests
             PropMethodsOutput prop = new PropMethodsOutput(1);
             DateTime sexta = new DateTime(2026, 3, 6), segunda = new DateTime(2026, 3, 9);
             Assert.Equal(-1, prop.getDiferencaDiasUteis(sexta, segunda));
-            Assert.Equal(3, prop.getDiferencaDiasUteis(segunda, sexta));
+            Assert.Equal(1, prop.getDiferencaDiasUteis(segunda, sexta));
             Assert.Equal(0, prop.getDiferencaDiasUteis(sexta, sexta));
         }
 
