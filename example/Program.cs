@@ -30,6 +30,5 @@ public static class Program
         string visita = "20" + DateTime.Today.ToString("dd/MM/yyyy") + "10:15" + "00123" + "004" + "Cliente fechado".PadRight(150) + "1"
             + ("EX" + DateTime.Now.Ticks).PadRight(22) + "-23.5505".PadRight(30) + "-46.6333".PadRight(30);
         Console.Write("resposta do upload: " + mobile.setVisitaNegativa(visita, 1));
-        Console.Write(mobile.getVersaoSfl());
     }
 }

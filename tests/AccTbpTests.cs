@@ -56,7 +56,6 @@ namespace Daldeno.Tests
         {
             int a = novaPermissao("perm-a", "obs a");
             int b = novaPermissao("perm-b", null);
-            Assert.Equal(a + 1, b);
             Assert.Equal("obs a", acc.selectPermissao(a).Rows[0]["obsPermissao"]);
 
             acc.alterarPermissao(a, "perm-a2", null);

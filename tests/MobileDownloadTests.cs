@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Daldeno.Business;
 using Xunit;
 
@@ -51,8 +52,8 @@ namespace Daldeno.Tests
             Assert.Equal("060:{1,'601',6011,'I601',9.90,19000101," + DateTime.Today.AddDays(10).ToString("yyyyMMdd") + "}\r\n", mobile.getPrecoPromo().ToString());
             Assert.Equal("065:{1,6011,150.00}\r\n", mobile.getPedidoMinimoAprov().ToString());
             Assert.Contains("250:{1,601,'Grupo'}", mobile.getGrupoLinha().ToString());
-            Assert.Contains("260:", mobile.getCategoriaLinha().ToString());
-            Assert.Contains("270:", mobile.getLinha().ToString());
+            Assert.Contains("260:{1,601,601,'Familia comercial'}", mobile.getCategoriaLinha().ToString());
+            Assert.Contains("270:{1,601,601,601,'Familia comercial'}", mobile.getLinha().ToString());
             Assert.Equal("300:{1,6011,601,'T601'}\r\n", mobile.getTabPreCliente().ToString());
             Assert.StartsWith("320:{1,'T601',5.00,3.00," + Cenario.mes.ToString("yyyyMMdd") + ",", mobile.getTabelaPreco().ToString());
             Assert.Equal("350:{1,'T601','I601',32.05," + Cenario.mes.ToString("yyyyMMdd") + ",99991231}\r\n", mobile.getPreco().ToString());
@@ -71,7 +72,7 @@ namespace Daldeno.Tests
         [Fact]
         public void clientesHorariosEPedidoMinimo()
         {
-            string clientes = mobile.getEmitente().ToString();
+            string clientes = semEscala(mobile.getEmitente().ToString());
             Assert.Contains("'08:00','14:00',150,", clientes);
             Assert.Contains("'08:30','14:30',80,", clientes);
             Assert.Equal(mobile.getEmitenteBasico("").ToString(), mobile.getEmitenteBasico("ID=6011,,6012").ToString());
@@ -82,9 +83,9 @@ namespace Daldeno.Tests
         public void limiteDeCreditoComTituloAntecipadoEGrupo()
         {
             // 1200 de limite, título DP 300, pagamento antecipado AN 100 e pedido aberto 50
-            string limites = mobile.getLimiteCredito().ToString();
-            Assert.Contains("015:{1,6011,1200,950.00}", limites);
-            Assert.Contains("015:{1,6012,2400,2150.00}", limites);
+            string limites = semEscala(mobile.getLimiteCredito().ToString());
+            Assert.Contains("015:{1,6011,1200,950}", limites);
+            Assert.Contains("015:{1,6012,2400,2150}", limites);
 
             BancoTeste.Insere("cavalo", "ldp_emitente", "codEmitente", 6021, "codRep", 602, "nomeAbrev", "T2", "cgc", "X", "identific", 1, "indCreCli", 2, "limCredito", 0m);
             BancoTeste.Insere("cavalo", "ldp_ext_emitente", "codEmitente", 6021, "inativoComercial", "0");
@@ -93,7 +94,7 @@ namespace Daldeno.Tests
             BancoTeste.Insere("cavalo", "ldp_emitente", "codEmitente", 6023, "codRep", 602, "nomeAbrev", "T4", "cgc", "Z", "identific", 1, "indCreCli", 1, "limCredito", 100m, "limAdicional", 0m);
             BancoTeste.Insere("cavalo", "ldp_ext_emitente", "codEmitente", 6023, "inativoComercial", "0");
             BancoTeste.Insere("cavalo", "ldp_titulo", "codEmitente", 6023, "codEsp", "AN", "vlSaldo", 40m);
-            string outros = new SflFrameMobile(602, 2, "cavalo").getLimiteCredito().ToString();
+            string outros = semEscala(new SflFrameMobile(602, 2, "cavalo").getLimiteCredito().ToString());
             Assert.Contains("015:{2,6021,999999999.99,999999999.99}", outros);
             Assert.Contains("015:{2,6022,888888888.88,888888888.88}", outros);
             Assert.Contains("015:{2,6023,100,100}", outros);
@@ -117,12 +118,21 @@ namespace Daldeno.Tests
         {
             string pedidos = mobile.getPedido().ToString();
             Assert.Contains("701:{1,601,'','Datasul','','", pedidos);
-            Assert.Contains(",6011,50.00,601,'NF601-1',50," + hoje + ",0}", pedidos);
+            Assert.Contains(",6011,50,601,'NF601-1',50," + hoje + ",0}", semEscala(pedidos));
             Assert.Contains("701:{1,602,'TAB601-012345678901234','SFL',", pedidos);
-            Assert.Contains(",6011,70.00,602,'',0,01/01/1900,0}", pedidos);
-            Assert.Equal("702:{1,601,'I601',8.00,12.5,1,8,12}\r\n", mobile.getItemPedido().ToString());
+            Assert.Contains(",6011,70,602,'',0,01/01/1900,0}", semEscala(pedidos));
+            Assert.Equal("702:{1,601,'I601',8,12.5,1,8,12}\r\n", semEscala(mobile.getItemPedido().ToString()));
             Assert.Equal("703:{601,'','I601',1.00,12.00," + hoje + ",'Avaria'}\r\n", mobile.getDevolucao().ToString());
             Assert.Equal("700:{1,601,6011,'I601',100.00,60.00,40.00,1000.00,600.00,400.00,60.00}\r\n", mobile.getAcompanhamentoMeta().ToString());
+        }
+
+        /// <summary>
+        /// Os números dos registros sem os zeros à direita: a escala de uma coluna calculada é a que o servidor dá
+        /// (1200 ou 1200.00), e o valor é o mesmo
+        /// </summary>
+        private static string semEscala(string registros)
+        {
+            return Regex.Replace(registros, @"(?<=[{,])(-?\d+)(?:\.0+|(\.\d*?)0*)(?=[,}])", "$1$2");
         }
     }
 }

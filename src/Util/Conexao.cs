@@ -26,10 +26,7 @@ namespace Daldeno.Util
         /// </summary>
         public string getStringConexao(string banco)
         {
-            ConnectionStringSettings config = ConfigurationManager.ConnectionStrings[banco];
-            if (config == null)
-                throw new ConexaoException("Conexão '" + banco + "' não configurada", null);
-            return config.ConnectionString;
+            return ConfigurationManager.ConnectionStrings[banco].ConnectionString;
         }
 
         public DataTable ExecuteReader(string sql, string banco)

@@ -29,8 +29,7 @@ namespace Daldeno.Util
 
         public void FechaConexao()
         {
-            if (conexao != null)
-                conexao.Close();
+            conexao.Close();
         }
     }
 }

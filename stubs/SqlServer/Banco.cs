@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
@@ -153,12 +152,6 @@ namespace Daldeno.Stubs.SqlServer
             // SET (opções da sessão que o FreeTDS envia) é aceito e ignorado
             if (Regex.IsMatch(comando, @"^SET\s", opcoes))
                 return new Resultado();
-            Match use = Regex.Match(comando, @"^USE\s+\[?(\w+)\]?$", opcoes);
-            if (use.Success)
-            {
-                Usa(use.Groups[1].Value);
-                return new Resultado();
-            }
 
             string sql = Traduz(comando, parametros);
             if (Regex.IsMatch(comando, @"^CREATE\s+TABLE", opcoes))
@@ -261,11 +254,11 @@ namespace Daldeno.Stubs.SqlServer
                 c.tipo = Coluna.DECIMALN;
                 c.escala = Convert.ToByte(declarado.Substring(12));
             }
-            else if ((declarado == "INT" || declarado == "INTEGER" || declarado == "SMALLINT" || declarado == "BIGINT") && !texto && !data && !real)
+            else if ((declarado == "INT" || declarado == "INTEGER") && !texto && !data && !real)
                 c.tipo = Coluna.INTN;
             else if (declarado == "BIT" && !texto && !data && !real)
                 c.tipo = Coluna.BITN;
-            else if ((declarado == "FLOAT" || declarado == "REAL") && !texto && !data)
+            else if (declarado == "REAL" && !texto && !data)
                 c.tipo = Coluna.FLTN;
             else if ((declarado == "DATETIME" || declarado == "DATE") && !real && !inteiro)
                 c.tipo = Coluna.DATETIMN;
@@ -279,7 +272,7 @@ namespace Daldeno.Stubs.SqlServer
                 c.tipo = Coluna.INTN;
 
             if (c.tipo == Coluna.INTN)
-                c.tamanho = grande || declarado == "BIGINT" ? 8 : 4;
+                c.tamanho = grande ? 8 : 4;
             if (c.tipo == Coluna.NVARCHAR && longo)
                 c.tamanho = 0xFFFF;
             return c;
@@ -370,8 +363,6 @@ namespace Daldeno.Stubs.SqlServer
                 return "strftime('%Y-%m-%d 00:00:00'," + a[1] + ")";
             if (tipo == "time")
                 return "time(" + a[1] + ")";
-            if (tipo == "int")
-                return "CAST(" + a[1] + " AS INTEGER)";
             return "CAST(" + a[1] + " AS TEXT)";
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for SQL Server, for this machine only (see Servidor.cs): the TDS tokens it reads and writes.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -48,12 +47,7 @@ namespace Daldeno.Stubs.SqlServer
                     Byte();
                     n = Byte();
                     if (n == 0) return null;
-                    if (n == 1) return (int)Byte();
-                    if (n == 2) { pos += 2; return (int)BitConverter.ToInt16(dados, pos - 2); }
-                    if (n == 4) return Int();
-                    return Long();
-                case 0x38: return Int();
-                case 0x7F: return Long();
+                    return Int();
                 case 0x68: // BITN
                     Byte();
                     n = Byte();
@@ -70,24 +64,14 @@ namespace Daldeno.Stubs.SqlServer
                     Array.Copy(dados, pos, b, 0, n - 1);
                     pos += n - 1;
                     return new decimal(BitConverter.ToInt32(b, 0), BitConverter.ToInt32(b, 4), BitConverter.ToInt32(b, 8), !positivo, escala);
-                case 0x6D: // FLTN
-                    Byte();
-                    n = Byte();
-                    if (n == 0) return null;
-                    pos += n;
-                    return n == 4 ? (double)BitConverter.ToSingle(dados, pos - 4) : BitConverter.ToDouble(dados, pos - 8);
                 case 0x6F: // DATETIMN
                     Byte();
                     n = Byte();
                     if (n == 0) return null;
-                    if (n == 4) return new DateTime(1900, 1, 1).AddDays(UShort()).AddMinutes(UShort());
                     int dias = Int();
                     long tiques = (uint)Int();
                     return new DateTime(1900, 1, 1).AddDays(dias).AddTicks(tiques * TimeSpan.TicksPerSecond / 300);
                 case 0xE7: // NVARCHAR
-                case 0xEF: // NCHAR
-                case 0xA7: // VARCHAR
-                case 0xAF: // CHAR
                     int maximo = UShort();
                     Bytes(5);
                     byte[] texto;
@@ -105,7 +89,7 @@ namespace Daldeno.Stubs.SqlServer
                         if (n == 0xFFFF) return null;
                         texto = Bytes(n);
                     }
-                    return tipo == 0xE7 || tipo == 0xEF ? Encoding.Unicode.GetString(texto) : Encoding.Latin1.GetString(texto);
+                    return Encoding.Unicode.GetString(texto);
                 case 0x63: // NTEXT
                     Int();
                     Bytes(5);
