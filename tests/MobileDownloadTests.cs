@@ -116,11 +116,11 @@ namespace Daldeno.Tests
         [Fact]
         public void pedidosItensDevolucoesEMetas()
         {
-            string pedidos = mobile.getPedido().ToString();
+            string pedidos = semEscala(mobile.getPedido().ToString());
             Assert.Contains("701:{1,601,'','Datasul','','", pedidos);
-            Assert.Contains(",6011,50,601,'NF601-1',50," + hoje + ",0}", semEscala(pedidos));
+            Assert.Contains(",6011,50,601,'NF601-1',50," + hoje + ",0}", pedidos);
             Assert.Contains("701:{1,602,'TAB601-012345678901234','SFL',", pedidos);
-            Assert.Contains(",6011,70,602,'',0,01/01/1900,0}", semEscala(pedidos));
+            Assert.Contains(",6011,70,602,'',0,01/01/1900,0}", pedidos);
             Assert.Equal("702:{1,601,'I601',8,12.5,1,8,12}\r\n", semEscala(mobile.getItemPedido().ToString()));
             Assert.Equal("703:{601,'','I601',1.00,12.00," + hoje + ",'Avaria'}\r\n", mobile.getDevolucao().ToString());
             Assert.Equal("700:{1,601,6011,'I601',100.00,60.00,40.00,1000.00,600.00,400.00,60.00}\r\n", mobile.getAcompanhamentoMeta().ToString());

@@ -65,7 +65,6 @@ namespace Daldeno.Stubs.SqlServer
             banco = banco.ToLowerInvariant();
             if (!bancos.nomes.Contains(banco))
                 throw new Exception("Banco '" + banco + "' não existe");
-            Fecha();
             this.banco = banco;
             conexao = new SqliteConnection("Data Source=" + bancos.Arquivo(banco) + ";Pooling=False");
             conexao.Open();
