@@ -839,9 +839,9 @@ namespace Daldeno.Business
                         foreach (DataRow linhaMatriz in tableCreditoMatriz(codEmitenteMatriz, banco).Rows)
                         {
                             // The columns are limCredito and limAdicional of each emitente in the
-                            // group, and they are accumulated into limite. Convert.ToInt32 rounds
-                            // each value to a whole number before it is added.
-                            limite = limite + Convert.ToInt32(linhaMatriz[0]) + Convert.ToInt32(linhaMatriz[1]);
+                            // group, and they are accumulated into limite with their cents. A
+                            // null limit counts as zero, as tableCreditoLimite reads it.
+                            limite = limite + Convert.ToDecimal(linhaMatriz.IsNull(0) ? 0 : linhaMatriz[0]) + Convert.ToDecimal(linhaMatriz.IsNull(1) ? 0 : linhaMatriz[1]);
                             codEmitFilho = Convert.ToInt32(linhaMatriz[2]);
 
                             foreach (DataRow linhaTitulo in tableCreditoTitulo(codEmitFilho, banco).Rows)
@@ -1783,16 +1783,15 @@ namespace Daldeno.Business
 
         /// <summary>
         /// Builds a text id from the representative and a timestamp. The parts are codRep padded to
-        /// six digits, then year, month, day, hour, minute and second, then the first two digits of
-        /// the millisecond string. The year prints as four digits. Milliseconds 7 give "07", and
-        /// 123 gives "12", so ids within the same hundredth of a second, or any ids with the same
-        /// two leading millisecond digits, come out equal. A codRep of 1000000 or more widens the
-        /// id beyond six leading digits.
+        /// six digits, then year, month, day, hour, minute and second, then the hundredths of a
+        /// second. The year prints as four digits. Milliseconds 7 give "00", 70 gives "07" and
+        /// 123 gives "12", so ids within the same hundredth of a second come out equal. A codRep
+        /// of 1000000 or more widens the id beyond six leading digits.
         /// </summary>
         public String getId(DateTime data)
         {
             return codRep.ToString("000000") + data.Year.ToString("00") + data.Month.ToString("00") + data.Day.ToString("00") + data.Hour.ToString("00") +
-                data.Minute.ToString("00") + data.Second.ToString("00") + data.Millisecond.ToString("00").Substring(0, 2);
+                data.Minute.ToString("00") + data.Second.ToString("00") + data.Millisecond.ToString("000").Substring(0, 2);
         }
 
         #region [Procedimentos Especificos]

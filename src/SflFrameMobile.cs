@@ -1003,9 +1003,9 @@ namespace Daldeno.Business
                     {
                         foreach (DataRow matriz in sfl.tableMatrizCliente(codMatriz).Rows)
                         {
-                            // Limit and used credit are read as Int32 here, so fractional cents of
-                            // each branch are lost.
-                            credMatrizFilho += Convert.ToInt32(matriz[0]) + Convert.ToInt32(matriz[1]);
+                            // Limit and used credit of each branch keep their cents; a null one
+                            // counts as zero, as tableClientesLimiteCredito reads it.
+                            credMatrizFilho += Convert.ToDecimal(matriz.IsNull(0) ? 0 : matriz[0]) + Convert.ToDecimal(matriz.IsNull(1) ? 0 : matriz[1]);
                             codEmitenteFilial = Convert.ToInt32(matriz[2]);
                             // Crédito já utilizado filial
                             foreach (DataRow drTit in sfl.tableTituloCliente(codEmitenteFilial).Rows)

@@ -124,7 +124,7 @@ namespace Daldeno.Business
                         // over every customer returned for the same cpfcnpj, not just this one.
                         foreach (DataRow drClientes in sfl.tableMatrizCliente(cpfcnpj).Rows)
                         {
-                            creditoTotal += (Convert.ToInt32(drClientes[0]) + Convert.ToInt32(drClientes[1]));
+                            creditoTotal += (Convert.ToDecimal(drClientes.IsNull(0) ? 0 : drClientes[0]) + Convert.ToDecimal(drClientes.IsNull(1) ? 0 : drClientes[1]));
                             codEmitente = Convert.ToInt32(drClientes[2]);
 
                             foreach (DataRow drTitulos in sfl.tableTituloCliente(codEmitente).Rows)

@@ -573,9 +573,8 @@ namespace Daldeno.Business
         }
 
         /// <summary>
-        /// The period starts on the 1st of the current month. The end is today plus one month minus
-        /// one day, not the last day of the month. Example: on 15/03 the range is 01/03 to 14/04.
-        /// Both values carry the current time of day except the start.
+        /// The period is the current month, from its 1st to its last day. Example: on 15/03 the
+        /// range is 01/03 to 31/03.
         /// </summary>
         public DataTable tableAcompMeta()
         {
@@ -587,7 +586,7 @@ namespace Daldeno.Business
 
                 conexao.AdicionaParametro("@codRep", codRep);
                 conexao.AdicionaParametro("@periodoIni", new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1));
-                conexao.AdicionaParametro("@periodoFim", DateTime.Now.AddMonths(1).AddDays(-1));
+                conexao.AdicionaParametro("@periodoFim", new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1));
 
                 return conexao.ExecuteReaderSp(sql, banco);
             }
@@ -1272,8 +1271,7 @@ namespace Daldeno.Business
         /// Finds the manager by the most specific structure match first. It tries all five levels
         /// (canal, região, área, subcanal, setor), then drops setor, subcanal, área in turn, and
         /// finally matches on canal alone. Each scalar subquery must yield at most one row, or SQL
-        /// Server raises an error. If no level matches, the scalar is DBNull, which Convert.ToInt32
-        /// does not accept.
+        /// Server raises an error. If no level matches, the scalar is DBNull and 0 is returned.
         /// </summary>
         public int getCodigoGerente()
         {
@@ -1318,7 +1316,8 @@ namespace Daldeno.Business
                 conexao = new Conexao();
                 conexao.AdicionaParametro("@codRep", codRep);
 
-                return Convert.ToInt32(conexao.ExecuteScalar(sql, banco));
+                object codGerente = conexao.ExecuteScalar(sql, banco);
+                return codGerente == DBNull.Value ? 0 : Convert.ToInt32(codGerente);
             }
             catch (ConexaoException e)
             {

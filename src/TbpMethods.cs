@@ -20,14 +20,15 @@ namespace Daldeno.Business
         {
             var metodosUteis = new Conexao();
             var conexaoowner = new ConexaoProgress();
-            // Only the bank name "daldeno" selects the "ems2espe-write" ERP connection; any other
-            // name uses "ems2espe-write-cavalo".
-            conexaoowner.AbreConexao(banco.Equals("daldeno") ? "ems2espe-write" : "ems2espe-write-cavalo");
             var result = 0;
             using (var comum = new SqlConnection(metodosUteis.getStringConexao(banco)))
             {
 
                 comum.Open();
+                // The ERP connection opens only once the SQL connection is open, so a failure
+                // there leaves no ERP connection behind. Only the bank name "daldeno" selects the
+                // "ems2espe-write" ERP connection; any other name uses "ems2espe-write-cavalo".
+                conexaoowner.AbreConexao(banco.Equals("daldeno") ? "ems2espe-write" : "ems2espe-write-cavalo");
                 using (var tx = comum.BeginTransaction())
                 {
                     using (var cmm = comum.CreateCommand())
@@ -82,6 +83,7 @@ namespace Daldeno.Business
                         catch (Exception)
                         {
                             tx.Rollback();
+                            throw;
                         }
                         finally
                         {

@@ -132,7 +132,7 @@ namespace Daldeno.Tests
             BancoTeste.Executa("pub", "ALTER TABLE [ld-despesa-fixa] RENAME TO [ld-despesa-fixa-fora]");
             try
             {
-                new TbpMethods().IncluirLdDespesaFixa(13, 21, new DateTime(2026, 3, 1), 5m, 5m, "daldeno");
+                Assert.ThrowsAny<Exception>(() => new TbpMethods().IncluirLdDespesaFixa(13, 21, new DateTime(2026, 3, 1), 5m, 5m, "daldeno"));
             }
             finally
             {

@@ -121,7 +121,7 @@ namespace Daldeno.Tests
         {
             PropMethodsOutput prop = new PropMethodsOutput(42);
             Assert.Equal("0000422026030609051712", prop.getId(new DateTime(2026, 3, 6, 9, 5, 17, 123)));
-            Assert.Equal("0000422026030609051707", prop.getId(new DateTime(2026, 3, 6, 9, 5, 17, 7)));
+            Assert.Equal("0000422026030609051707", prop.getId(new DateTime(2026, 3, 6, 9, 5, 17, 70)));
         }
     }
 }

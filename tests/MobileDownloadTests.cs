@@ -94,10 +94,13 @@ namespace Daldeno.Tests
             BancoTeste.Insere("cavalo", "ldp_emitente", "codEmitente", 6023, "codRep", 602, "nomeAbrev", "T4", "cgc", "Z", "identific", 1, "indCreCli", 1, "limCredito", 100m, "limAdicional", 0m);
             BancoTeste.Insere("cavalo", "ldp_ext_emitente", "codEmitente", 6023, "inativoComercial", "0");
             BancoTeste.Insere("cavalo", "ldp_titulo", "codEmitente", 6023, "codEsp", "AN", "vlSaldo", 40m);
+            BancoTeste.Insere("cavalo", "ldp_emitente", "codEmitente", 6024, "codRep", 602, "nomeAbrev", "T5", "nomeMatriz", "T5", "cgc", "W", "identific", 1, "indCreCli", 1, "limCredito", 100.55m, "indAbrangeAval", 2);
+            BancoTeste.Insere("cavalo", "ldp_ext_emitente", "codEmitente", 6024, "inativoComercial", "0");
             string outros = semEscala(new SflFrameMobile(602, 2, "cavalo").getLimiteCredito().ToString());
             Assert.Contains("015:{2,6021,999999999.99,999999999.99}", outros);
             Assert.Contains("015:{2,6022,888888888.88,888888888.88}", outros);
             Assert.Contains("015:{2,6023,100,100}", outros);
+            Assert.Contains("015:{2,6024,100.55,100.55}", outros);
         }
 
         [Fact]

@@ -121,6 +121,10 @@ namespace Daldeno.Tests
             DataTable credito = prop.tableCredito(0, "daldeno");
             Assert.Equal(950m, credito.Select("codEmitente=8011")[0]["limiteDisponivel"]);
             Assert.Equal(2400m, credito.Select("codEmitente=8012")[0]["limiteCredito"]);
+            // Grupo com limite em centavos e limite adicional nulo
+            BancoTeste.Insere("cavalo", "ldp_emitente", "codEmitente", 8021, "codRep", 802, "nomeAbrev", "G802", "nomeMatriz", "G802", "cgc", "X", "identific", 1, "indCreCli", 1, "limCredito", 100.55m, "indAbrangeAval", 2);
+            BancoTeste.Insere("cavalo", "ldp_ext_emitente", "codEmitente", 8021, "inativoComercial", "0");
+            Assert.Equal(100.55m, new PropMethodsOutput(802).tableCredito(0, "cavalo").Rows[0]["limiteDisponivel"]);
             Assert.Single(prop.tableTitulos(8011, "daldeno").Rows);
         }
 

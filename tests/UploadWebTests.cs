@@ -46,6 +46,7 @@ namespace Daldeno.Tests
             Assert.Equal("900:{'PED-712               ','1','I712  ','Pré validação de meta estoque ok','C',70}\r\n", ok[0]);
             Assert.Equal("901:{'PED-712               '}\r\n", ok[1]);
             Assert.Equal(1, BancoTeste.Executa("daldeno", "SELECT * FROM sfl_edi_item_pedido WHERE idPedido=@p0", "id", "PED-712").Rows.Count);
+            Assert.Equal(0, new SflMethods(712, "daldeno").getCodigoGerente());
 
             List<string> falta = mobile.setPedido(Registros.Pedido("PED-713", 7121, "712", hoje, "90", "obs", 1, "", ""),
                 new List<string> { Registros.Item("PED-713", 1, "I712", 2, "130", "3", "90") }, "", 712, false);
@@ -96,7 +97,9 @@ namespace Daldeno.Tests
             SflFrameWeb web = new SflFrameWeb(715, 7151, "daldeno");
             Assert.Equal(32.05m, web.getPreco().Rows[0]["precoVenda"]);
             Assert.Equal("T715", web.getTabPreCliente().Rows[0]["nrTabPre"]);
+            BancoTeste.Insere("daldeno", "sp_sfl_acomp_meta", "codRep", 715, "periodo", Cenario.mes.AddMonths(1), "realKg", 1m);
             Assert.Equal(60m, web.getAcompMeta().Rows[0]["realKg"]);
+            Assert.Single(web.getAcompMeta().Rows);
             Assert.Equal("N715", web.getTitulos().Rows[0]["nrdocto"]);
             Assert.Equal("Contato", web.getContEmit().Rows[0]["nome"]);
             Assert.Equal(31.5m, web.getHistoricoCliente().Rows[0]["ultPreco"]);
@@ -140,6 +143,9 @@ namespace Daldeno.Tests
             Assert.Equal(new object[] { 7171, 150m, 1200m, 950m }, t.Rows[0].ItemArray);
             // 7172: grupo (tipoAvaliacao 2) soma os limites da matriz; pedido mínimo pela regra do canal
             Assert.Equal(new object[] { 7172, 80m, 2400m, 2150m }, t.Rows[1].ItemArray);
+            // Limites do grupo com centavos e um nulo
+            BancoTeste.Executa("daldeno", "UPDATE ldp_emitente SET limCredito=1000.55, limAdicional=NULL WHERE codEmitente=7172");
+            Assert.Equal(new object[] { 7172, 80m, 2200.55m, 1950.55m }, new SflFrameWeb(717, 7171, "daldeno").getPedidoMinimoELimiteCredito().Rows[1].ItemArray);
 
             BancoTeste.Executa("daldeno", "UPDATE ldp_titulo SET vlSaldo=2000 WHERE codEmitente=7171 AND codEsp='AN'");
             BancoTeste.Executa("daldeno", "UPDATE ldp_emitente SET indCreCli=3 WHERE codEmitente=7172");
