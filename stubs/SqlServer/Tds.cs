@@ -43,16 +43,16 @@ namespace Daldeno.Stubs.SqlServer
             int n;
             switch (tipo)
             {
-                case 0x26: // INTN
+                case Coluna.INTN:
                     Byte();
                     n = Byte();
                     if (n == 0) return null;
                     return Int();
-                case 0x68: // BITN
+                case Coluna.BITN:
                     Byte();
                     n = Byte();
                     return n == 0 ? null : (object)(Byte() != 0);
-                case 0x6A: // DECIMALN
+                case Coluna.DECIMALN:
                 case 0x6C: // NUMERICN
                     Byte();
                     Byte();
@@ -64,14 +64,14 @@ namespace Daldeno.Stubs.SqlServer
                     Array.Copy(dados, pos, b, 0, n - 1);
                     pos += n - 1;
                     return new decimal(BitConverter.ToInt32(b, 0), BitConverter.ToInt32(b, 4), BitConverter.ToInt32(b, 8), !positivo, escala);
-                case 0x6F: // DATETIMN
+                case Coluna.DATETIMN:
                     Byte();
                     n = Byte();
                     if (n == 0) return null;
                     int dias = Int();
                     long tiques = (uint)Int();
                     return new DateTime(1900, 1, 1).AddDays(dias).AddTicks(tiques * TimeSpan.TicksPerSecond / 300);
-                case 0xE7: // NVARCHAR
+                case Coluna.NVARCHAR:
                     int maximo = UShort();
                     Bytes(5);
                     byte[] texto;
