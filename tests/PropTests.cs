@@ -19,28 +19,28 @@ namespace Daldeno.Tests
             if (!criado)
             {
                 Cenario.Cria("daldeno", 801);
-                string b = "daldeno";
-                BancoTeste.Insere(b, "prop_gerente", "userAd", "ger801", "nomeGerente", "Gerente");
-                BancoTeste.Insere(b, "prop_supervisor", "userAd", "sup801", "nomeSupervisor", "Supervisor");
-                BancoTeste.Insere(b, "prop_gerente", "userAd", "sup801", "nomeGerente", "Gerente Tambem");
-                BancoTeste.Insere(b, "prop_proposta", "idProposta", "P801A", "codRep", 801, "codEmitenteOrigem", 8011, "codEmitenteDestino", 8011, "dataProposta", hoje,
+                string banco = "daldeno";
+                BancoTeste.Insere(banco, "prop_gerente", "userAd", "ger801", "nomeGerente", "Gerente");
+                BancoTeste.Insere(banco, "prop_supervisor", "userAd", "sup801", "nomeSupervisor", "Supervisor");
+                BancoTeste.Insere(banco, "prop_gerente", "userAd", "sup801", "nomeGerente", "Gerente Tambem");
+                BancoTeste.Insere(banco, "prop_proposta", "idProposta", "P801A", "codRep", 801, "codEmitenteOrigem", 8011, "codEmitenteDestino", 8011, "dataProposta", hoje,
                     "dataValidade", hoje, "statusProposta", 6);
-                BancoTeste.Insere(b, "prop_proposta", "idProposta", "P801B", "codRep", 801, "codEmitenteOrigem", 8011, "codEmitenteDestino", 8011, "dataProposta", hoje,
+                BancoTeste.Insere(banco, "prop_proposta", "idProposta", "P801B", "codRep", 801, "codEmitenteOrigem", 8011, "codEmitenteDestino", 8011, "dataProposta", hoje,
                     "dataValidade", hoje, "statusProposta", 7);
-                BancoTeste.Insere(b, "prop_proposta_carac", "idProposta", "P801A", "percObjDaldeno", 10m, "percObjCavalo", 5m);
-                BancoTeste.Insere(b, "prop_sub_proposta", "idProposta", "P801A", "codEmpresa", b, "vlSubProposta", 300m);
-                BancoTeste.Insere(b, "prop_item_sub_proposta", "idProposta", "P801A", "codEmpresa", b, "itCodigo", "I801", "qtdCaixa", 2, "qtdKg", 10m, "precoUnitario", 3m);
-                BancoTeste.Insere(b, "prop_item_sub_proposta_pause", "codRep", 801, "codEmitente", 8011, "itCodigo", "I801", "qtdKg", 4m, "dtValidade", hoje.AddDays(2));
+                BancoTeste.Insere(banco, "prop_proposta_carac", "idProposta", "P801A", "percObjDaldeno", 10m, "percObjCavalo", 5m);
+                BancoTeste.Insere(banco, "prop_sub_proposta", "idProposta", "P801A", "codEmpresa", banco, "vlSubProposta", 300m);
+                BancoTeste.Insere(banco, "prop_item_sub_proposta", "idProposta", "P801A", "codEmpresa", banco, "itCodigo", "I801", "qtdCaixa", 2, "qtdKg", 10m, "precoUnitario", 3m);
+                BancoTeste.Insere(banco, "prop_item_sub_proposta_pause", "codRep", 801, "codEmitente", 8011, "itCodigo", "I801", "qtdKg", 4m, "dtValidade", hoje.AddDays(2));
                 BancoTeste.Insere("cavalo", "ldp_w_ped_venda", "nrPedidoPalm", "P801A", "nrPedidoEms", 9001);
-                BancoTeste.Insere(b, "sfl_edi_visita_negativa", "id", "P801B", "codRep", 801, "codEmitente", 8011, "data", hoje, "hora", "10:00", "codMotivoNaoVenda", 801, "obsAdicional", "sem verba");
-                BancoTeste.Insere(b, "prop_historico", "codRep", 801, "usuario", "rep801", "codEmitente", 8011, "acao", "abriu", "data", hoje.AddHours(9));
-                BancoTeste.Insere(b, "ldp_ld_fat_conv_un", "itCodigo", "I801", "unPadrao", "kg", "unConv", "cx", "multiplicador", 12m);
-                BancoTeste.Insere(b, "prop_dados_item_objetivo_frete", "codEmpresa", b, "codEmitente", 8011, "codEstabel", "801", "frete", 1.5m);
-                BancoTeste.Insere(b, "prop_dados_item_objetivo_logistica", "codEmpresa", b, "codEmitente", 8011, "codEstabel", "801", "faixaInicial", 0m, "faixaFinal", 100m, "logistica", 2m);
-                BancoTeste.Insere(b, "prop_dados_indicador_mes", "empresa", b, "codRep", 801, "periodo", Cenario.mes, "indicador", "Positivacao", "meta", 10m, "real", 7m);
-                BancoTeste.Insere(b, "prop_sub_proposta_carac", "codRep", 801, "codEmitente", 0, "codEmpresa", b, "periodo", Cenario.mes, "codCanal", 801, "codRegiao", 2, "codArea", 9,
+                BancoTeste.Insere(banco, "sfl_edi_visita_negativa", "id", "P801B", "codRep", 801, "codEmitente", 8011, "data", hoje, "hora", "10:00", "codMotivoNaoVenda", 801, "obsAdicional", "sem verba");
+                BancoTeste.Insere(banco, "prop_historico", "codRep", 801, "usuario", "rep801", "codEmitente", 8011, "acao", "abriu", "data", hoje.AddHours(9));
+                BancoTeste.Insere(banco, "ldp_ld_fat_conv_un", "itCodigo", "I801", "unPadrao", "kg", "unConv", "cx", "multiplicador", 12m);
+                BancoTeste.Insere(banco, "prop_dados_item_objetivo_frete", "codEmpresa", banco, "codEmitente", 8011, "codEstabel", "801", "frete", 1.5m);
+                BancoTeste.Insere(banco, "prop_dados_item_objetivo_logistica", "codEmpresa", banco, "codEmitente", 8011, "codEstabel", "801", "faixaInicial", 0m, "faixaFinal", 100m, "logistica", 2m);
+                BancoTeste.Insere(banco, "prop_dados_indicador_mes", "empresa", banco, "codRep", 801, "periodo", Cenario.mes, "indicador", "Positivacao", "meta", 10m, "real", 7m);
+                BancoTeste.Insere(banco, "prop_sub_proposta_carac", "codRep", 801, "codEmitente", 0, "codEmpresa", banco, "periodo", Cenario.mes, "codCanal", 801, "codRegiao", 2, "codArea", 9,
                     "codSubCanal", 9, "codSetor", 9, "objIdeal", 5m, "objMinimo", 3m);
-                BancoTeste.Insere(b, "sp_prop_dados_item", "codRep", 801, "codEmitente", 8011, "codEstabel", "801", "nrTabPre", "T801", "itCodigo", "I801", "periodo", Cenario.mes,
+                BancoTeste.Insere(banco, "sp_prop_dados_item", "codRep", 801, "codEmitente", 8011, "codEstabel", "801", "nrTabPre", "T801", "itCodigo", "I801", "periodo", Cenario.mes,
                     "descItem", "Item 801", "precoVenda", 32.05m, "qtdHistorico", 30m);
                 criado = true;
             }
