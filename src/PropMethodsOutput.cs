@@ -1802,20 +1802,20 @@ namespace Daldeno.Business
         /// non-empty cgc, identific 1 or 3, and indCreCli other than 4. A null alias drops the
         /// table prefix from the column names.
         /// </summary>
-        private String retornaWhereCliente(String carac)
+        private String retornaWhereCliente(String aliasEmitente)
         {
-            return carac != null ? "and " + carac+ ".cgc != '' and (" + carac + ".identific = 1 or " + carac + ".identific = 3) and " + carac + ".indCreCli != 4 " : " and cgc != '' and (identific = 1 or identific = 3) and indCreCli != 4 ";
+            return aliasEmitente != null ? "and " + aliasEmitente+ ".cgc != '' and (" + aliasEmitente + ".identific = 1 or " + aliasEmitente + ".identific = 3) and " + aliasEmitente + ".indCreCli != 4 " : " and cgc != '' and (identific = 1 or identific = 3) and indCreCli != 4 ";
         }
 
         /// <summary>
         /// This overload also excludes clients whose cgc equals their own code written as text, and
-        /// clients whose extension row has inativoComercial other than '0'. carac1 must be the
+        /// clients whose extension row has inativoComercial other than '0'. aliasExtEmitente must be the
         /// alias of the joined ldp_ext_emitente.
         /// </summary>
-        private String retornaWhereCliente(String carac, String carac1)
+        private String retornaWhereCliente(String aliasEmitente, String aliasExtEmitente)
         {
-            return " and " + carac + ".cgc != '' and " + carac + ".cgc !=CONVERT(VARCHAR," + carac + ".codEmitente) and (" + carac + ".identific = 1 or " + carac + ".identific = 3) and " +
-                carac + ".indCreCli != 4 and "+carac1+".inativoComercial='0'";
+            return " and " + aliasEmitente + ".cgc != '' and " + aliasEmitente + ".cgc !=CONVERT(VARCHAR," + aliasEmitente + ".codEmitente) and (" + aliasEmitente + ".identific = 1 or " + aliasEmitente + ".identific = 3) and " +
+                aliasEmitente + ".indCreCli != 4 and "+aliasExtEmitente+".inativoComercial='0'";
         }
 
         /// <summary>
@@ -1823,24 +1823,24 @@ namespace Daldeno.Business
         /// single requested client is returned even if the list filters would hide it, for example
         /// a blocked client with indCreCli 4. Zero means list every eligible client.
         /// </summary>
-        private String retornaWhereCliente(String carac, int codEmitente)
+        private String retornaWhereCliente(String aliasEmitente, int codEmitente)
         {
             return codEmitente == 0 
-                ? carac != null ? "and " + carac + ".cgc != '' and " + carac + ".cgc !=CONVERT(VARCHAR," + carac + ".codEmitente) and (" + carac + ".identific = 1 or " + carac + ".identific = 3) and " +
-                carac + ".indCreCli != 4 " : " and cgc != '' and cgc !=CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 "
-                : carac != null ? " and " + carac + ".codEmitente=" + codEmitente : " and codEmitente=" + codEmitente;
+                ? aliasEmitente != null ? "and " + aliasEmitente + ".cgc != '' and " + aliasEmitente + ".cgc !=CONVERT(VARCHAR," + aliasEmitente + ".codEmitente) and (" + aliasEmitente + ".identific = 1 or " + aliasEmitente + ".identific = 3) and " +
+                aliasEmitente + ".indCreCli != 4 " : " and cgc != '' and cgc !=CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 "
+                : aliasEmitente != null ? " and " + aliasEmitente + ".codEmitente=" + codEmitente : " and codEmitente=" + codEmitente;
         }
 
         /// <summary>
         /// This follows the same zero rule as above. For a single client the inativoComercial test
-        /// is also dropped, so carac1 is used only when listing.
+        /// is also dropped, so aliasExtEmitente is used only when listing.
         /// </summary>
-        private String retornaWhereCliente(String carac, String carac1, int codEmitente)
+        private String retornaWhereCliente(String aliasEmitente, String aliasExtEmitente, int codEmitente)
         {
             return codEmitente == 0 
-            ? " and " + carac + ".cgc != '' and " + carac + ".cgc !=CONVERT(VARCHAR," + carac + ".codEmitente)  and (" + carac + ".identific = 1 or " + carac + ".identific = 3) and " +
-            carac + ".indCreCli != 4 and " + carac1 + ".inativoComercial='0'"
-            : " and " + carac + ".codEmitente=" + codEmitente;
+            ? " and " + aliasEmitente + ".cgc != '' and " + aliasEmitente + ".cgc !=CONVERT(VARCHAR," + aliasEmitente + ".codEmitente)  and (" + aliasEmitente + ".identific = 1 or " + aliasEmitente + ".identific = 3) and " +
+            aliasEmitente + ".indCreCli != 4 and " + aliasExtEmitente + ".inativoComercial='0'"
+            : " and " + aliasEmitente + ".codEmitente=" + codEmitente;
         }
 
         #endregion

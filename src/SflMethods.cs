@@ -1418,54 +1418,54 @@ namespace Daldeno.Business
         /// unqualified. In the aliased branch the text starts with "and" and no leading space, so
         /// the caller's SQL must end in a space.
         /// </summary>
-        public string retornaWhereCliente(String carac, int codEmitente){
+        public string retornaWhereCliente(String aliasEmitente, int codEmitente){
 
              // se for igual a zero traz só os do vendedor, senã traz somente o cliente que ele passou
              if (codEmitente == 0)
-                 return (carac == null ? " and cgc != '' and cgc != CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 " :
-                 "and " + carac + ".cgc != '' and " + carac + ".cgc != CONVERT(VARCHAR," + carac + ".codEmitente)  and (" + carac + ".identific = 1 or " +
-                 carac + ".identific = 3) and " + carac + ".indCreCli != 4 "  );
+                 return (aliasEmitente == null ? " and cgc != '' and cgc != CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 " :
+                 "and " + aliasEmitente + ".cgc != '' and " + aliasEmitente + ".cgc != CONVERT(VARCHAR," + aliasEmitente + ".codEmitente)  and (" + aliasEmitente + ".identific = 1 or " +
+                 aliasEmitente + ".identific = 3) and " + aliasEmitente + ".indCreCli != 4 "  );
              else
-                 return carac == null ? " and codEmitente=" +codEmitente : " and " + carac + ".codEmitente=" + codEmitente;
+                 return aliasEmitente == null ? " and codEmitente=" +codEmitente : " and " + aliasEmitente + ".codEmitente=" + codEmitente;
         }
 
         /// <summary>
         /// Same split as the two-argument overload. The portfolio branch also requires
-        /// carac1.inativoComercial = '0', so carac1 must be the alias of the ldp_ext_emitente join.
+        /// aliasExtEmitente.inativoComercial = '0', so aliasExtEmitente must be the alias of the ldp_ext_emitente join.
         /// A specific client skips both the validity and the inactivity checks. Example:
         /// codEmitente 1234 with alias "em" yields " and em.codEmitente=1234".
         /// </summary>
-        public String retornaWhereCliente(String carac, string carac1, int codEmitente)
+        public String retornaWhereCliente(String aliasEmitente, string aliasExtEmitente, int codEmitente)
         {
             // se for igual a zero traz só os do vendedor, senã traz somente o cliente que ele passou
             if (codEmitente == 0)
-                return " and " + carac + ".cgc != ''  and " + carac + ".cgc != CONVERT(VARCHAR," + carac + ".codEmitente)  and (" + carac + ".identific = 1 or " +
-                carac + ".identific = 3) and " + carac + ".indCreCli != 4 and " + carac1 + ".inativoComercial='0'";
+                return " and " + aliasEmitente + ".cgc != ''  and " + aliasEmitente + ".cgc != CONVERT(VARCHAR," + aliasEmitente + ".codEmitente)  and (" + aliasEmitente + ".identific = 1 or " +
+                aliasEmitente + ".identific = 3) and " + aliasEmitente + ".indCreCli != 4 and " + aliasExtEmitente + ".inativoComercial='0'";
             else
-                return " and " + carac + ".codEmitente=" + codEmitente;
+                return " and " + aliasEmitente + ".codEmitente=" + codEmitente;
         }
 
         /// <summary>
         /// Validity filter only, with no single-client case and no inactivity check. Used where
         /// ldp_ext_emitente is not joined, or where only the main client alias is wanted. When
-        /// carac is not null the result starts with "and" and no space.
+        /// aliasEmitente is not null the result starts with "and" and no space.
         /// </summary>
-        public String retornaWhereCliente(String carac)
+        public String retornaWhereCliente(String aliasEmitente)
         {
-            return (carac == null ? " and cgc != '' and cgc != CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 " :
-                "and " + carac + ".cgc != ''  and " + carac + ".cgc != CONVERT(VARCHAR," + carac + ".codEmitente)  and (" + carac + ".identific = 1 or " +
-                carac + ".identific = 3) and " + carac + ".indCreCli != 4 ");
+            return (aliasEmitente == null ? " and cgc != '' and cgc != CONVERT(VARCHAR,codEmitente) and (identific = 1 or identific = 3) and indCreCli != 4 " :
+                "and " + aliasEmitente + ".cgc != ''  and " + aliasEmitente + ".cgc != CONVERT(VARCHAR," + aliasEmitente + ".codEmitente)  and (" + aliasEmitente + ".identific = 1 or " +
+                aliasEmitente + ".identific = 3) and " + aliasEmitente + ".indCreCli != 4 ");
 
         }
 
         /// <summary>
-        /// Validity filter plus carac1.inativoComercial='0'. Callers must join ldp_ext_emitente
-        /// under the alias passed as carac1.
+        /// Validity filter plus aliasExtEmitente.inativoComercial='0'. Callers must join ldp_ext_emitente
+        /// under the alias passed as aliasExtEmitente.
         /// </summary>
-        public String retornaWhereCliente(String carac, string carac1)
+        public String retornaWhereCliente(String aliasEmitente, string aliasExtEmitente)
         {
-            return " and " + carac + ".cgc != ''  and " + carac + ".cgc != CONVERT(VARCHAR," + carac + ".codEmitente)  and (" +
-                carac + ".identific = 1 or " + carac + ".identific = 3) and " + carac + ".indCreCli != 4 and " + carac1 + ".inativoComercial='0'";
+            return " and " + aliasEmitente + ".cgc != ''  and " + aliasEmitente + ".cgc != CONVERT(VARCHAR," + aliasEmitente + ".codEmitente)  and (" +
+                aliasEmitente + ".identific = 1 or " + aliasEmitente + ".identific = 3) and " + aliasEmitente + ".indCreCli != 4 and " + aliasExtEmitente + ".inativoComercial='0'";
 
         }
     }
